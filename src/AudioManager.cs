@@ -71,7 +71,7 @@ public class AudioManager : MonoBehaviour
 		PlayPositive(pitch);
 	}
 
-	public void PlayRicherPositive(int level)
+	public void PlayRicherPositive(int level = 0)
 	{
 		level--;
 

@@ -7,7 +7,7 @@ public class MagicBag<T>
     private List<T> elementBag;
     private T lastPickedElement;
 
-    public MagicBag(T[] elements)
+    public MagicBag(params T[] elements)
     {
         SetNewElements(elements);
     }

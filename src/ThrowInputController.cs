@@ -17,7 +17,7 @@ public class ThrowInputController : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if(gameManager.gameState != GameState.Play)
+        if(gameManager.gameState != GameState.Ongoing)
         {
             return;
         }
