@@ -798,7 +798,7 @@ public class GameManager : MonoBehaviour, ISkinChangeListener
         if (TestManager.Instance.testSpecialShots) {
             specialShotCharge = 1;
         } else {
-            specialShotCharge = Mathf.Clamp(specialShotCharge + 1 / upgradeManager.SpecialShotPeriod, 0, 1);
+            specialShotCharge = Mathf.Clamp(specialShotCharge + 1f / upgradeManager.SpecialShotPeriod, 0, 1);
         }
 
         if (specialShotCharge > 0.99f) {

@@ -267,7 +267,7 @@ public class MainUI : MonoBehaviour, ISkinChangeListener
 
 	public void ShowWinMessage(string message, float durationMultiplier = 1)
 	{
-		messageText.text = "你赢了!!!";
+		messageText.text = message;
 		ShowMessage(ActorType.Player, true, true, durationMultiplier);
 	}
 
