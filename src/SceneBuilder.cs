@@ -121,7 +121,11 @@ public static class SceneBuilder
         Canvas canvas = Create<Canvas>("Canvas");
         Create<MainUI>("MainUI", canvas.transform);
         Create<PauseUI>("PauseUI", canvas.transform);
-        Create<AdminUI>("AdminUI", canvas.transform).camera = camera;
+        AdminUI adminUI = Create<AdminUI>("AdminUI", canvas.transform);
+        adminUI.camera = camera;
+        adminUI.ballSpeedSlider = Create<Slider>("ballSpeedSlider", adminUI.transform);
+        adminUI.ballSpeedSlider.minValue = 0.1f; // the slider's range: slower or faster than normal
+        adminUI.ballSpeedSlider.maxValue = 3;
         Create<DialogUI>("DialogUI", canvas.transform);
         Create<GameOverUI>("GameOverUI", canvas.transform);
         Create<LevelCompleteUI>("LevelCompleteUI", canvas.transform);
