@@ -14,7 +14,7 @@ public sealed class GameSession : IDisposable
     readonly StringWriter output = new StringWriter();
     readonly string prefsFile;
 
-    public GameSession(bool testMode = false, bool tutorialDone = true, int seed = 1, string prefsFile = null, Action<string> prepare = null) {
+    public GameSession(bool testMode = false, bool tutorialDone = true, int seed = 1, string prefsFile = null) {
         Engine.Reset();
         this.prefsFile = prefsFile ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid() + ".txt");
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", this.prefsFile);

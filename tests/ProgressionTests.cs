@@ -84,16 +84,17 @@ public class ProgressionTests
     public void CoinRainAllCollectedIsPerfect() {
         using GameSession game = new GameSession();
         AudioSource fanfare = Engine.Active<AudioSource>().Find(source => source.name == "levelCompleteAS");
-        game.Run("wait 1", "click GameManager.StartCoinRain");
+        game.Run("wait 1");
+        string shown = game.Run("click GameManager.StartCoinRain");
         Player player = GameSession.Player;
         foreach (Coin coin in Engine.Active<Coin>()) {
             coin.transform.position = player.transform.position;
-            game.Run("wait 0.05");
+            shown += game.Run("wait 0.05");
         }
-        game.Run("wait 2");
+        shown += game.Run("wait 2");
         Assert.Equal(25, CoinManager.GetCoins());
         Assert.Equal(15, Game.coinManager.GetCoinsCollectedThisLevel());
-        // the perfect branch: its "完美!" text is overwritten by ShowWinMessage's fixed "你赢了!!!", its fanfare plays
+        Assert.Contains("完美!", shown);
         Assert.True(fanfare.isPlaying);
         Assert.Equal(GameState.Complete, Game.gameState);
     }
