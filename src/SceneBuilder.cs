@@ -119,7 +119,9 @@ public static class SceneBuilder
 
         // UI
         Canvas canvas = Create<Canvas>("Canvas");
-        Create<MainUI>("MainUI", canvas.transform);
+        MainUI mainUI = Create<MainUI>("MainUI", canvas.transform);
+        mainUI.powerUpMessageText = Create<Text>("powerUpMessageText", mainUI.transform);
+        mainUI.powerUpMessageText.text = "能量提升!"; // the message's text, which the code never sets
         Create<PauseUI>("PauseUI", canvas.transform);
         AdminUI adminUI = Create<AdminUI>("AdminUI", canvas.transform);
         adminUI.camera = camera;

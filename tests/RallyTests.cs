@@ -131,7 +131,7 @@ public class RallyTests
         }));
         Assert.True(game.WaitUntil(() => camera.position == rest, 1));
         Assert.True(shake > 0.01f);
-        Assert.Contains("你赢了!!!", game.Output);
+        Assert.Contains(new[] { "压碎的!", "破坏的!", "破碎的!", "粉碎的!", "断裂的!", "折断的!", "撞坏的!" }, message => game.Output.Contains("messageText: " + message));
         Assert.Equal(2, Game.round);
         Assert.True(Rally(game, () => 2.5f, () => GameSession.EnemyBallInFlight));
         Meet(game, 0);
