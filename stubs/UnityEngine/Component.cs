@@ -38,7 +38,6 @@ namespace UnityEngine
                     Engine.Send(this, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => enabledFlag && !destroyed && gameObjectRef != null && gameObjectRef.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

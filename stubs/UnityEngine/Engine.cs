@@ -334,7 +334,6 @@ namespace UnityEngine
                 Time.unscaledDelta = 1f / 60;
                 Time.delta = Time.unscaledDelta * Time.timeScale;
                 Time.timeD += Time.delta;
-                Time.unscaledTimeD += Time.unscaledDelta;
                 RunStarts();
                 fixedAccumulator += Time.delta;
                 float frameDelta = Time.delta;

@@ -118,8 +118,6 @@ namespace UnityEngine
 
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
         public Transform transform => gameObject.transform;
-        public int contactCount => contacts.Length;
-        public ContactPoint2D GetContact(int index) => contacts[index];
 
         public int GetContacts(ContactPoint2D[] into)
         {

@@ -50,8 +50,6 @@ namespace UnityEngine
             if (this is RectTransform a && t is RectTransform b) { b.sizeDelta = a.sizeDelta; b.anchorMin = a.anchorMin; b.anchorMax = a.anchorMax; b.pivot = a.pivot; }
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 localPosition { get => localPos; set => localPos = value; }
         public Quaternion localRotation { get => localRot; set => localRot = value; }
