@@ -97,6 +97,7 @@ public static class SceneBuilder
         // the table: the player below, the enemy above, goal walls behind each, side walls the ball bounces off
         Player player = BuildActor<Player>("Player", "PlayerHand");
         Enemy enemy = BuildActor<Enemy>("Enemy", "EnemyHand");
+        enemy.transform.parent.rotation = Quaternion.Euler(0, 0, 180); // the enemy faces the player: its forward steps and held ball point down
         player.opponent = enemy.transform;
         enemy.opponent = player.transform;
         enemy.player = player;
@@ -122,6 +123,19 @@ public static class SceneBuilder
         MainUI mainUI = Create<MainUI>("MainUI", canvas.transform);
         mainUI.powerUpMessageText = Create<Text>("powerUpMessageText", mainUI.transform);
         mainUI.powerUpMessageText.text = "能量提升!"; // the message's text, which the code never sets
+        // the messages shown in play, each text with its canvas group on one object, which "hide UI messages" hides
+        mainUI.messageText = Create<Text>("messageText", mainUI.transform);
+        mainUI.messageTextCG = mainUI.messageText.gameObject.AddComponent<CanvasGroup>();
+        mainUI.powerUpMessageTextCG = mainUI.powerUpMessageText.gameObject.AddComponent<CanvasGroup>();
+        mainUI.bossMessageCG = Create<CanvasGroup>("bossMessageCG", mainUI.transform);
+        mainUI.actionMessageText = Create<Text>("actionMessageText", mainUI.transform);
+        mainUI.actionMessageCanvasGroup = mainUI.actionMessageText.gameObject.AddComponent<CanvasGroup>();
+        mainUI.swipeMessageText = Create<Text>("swipeMessageText", mainUI.transform);
+        mainUI.swipeMessageCanvasGroup = mainUI.swipeMessageText.gameObject.AddComponent<CanvasGroup>();
+        mainUI.swipeResultMessageText = Create<Text>("swipeResultMessageText", mainUI.transform);
+        mainUI.swipeResultMessageCanvasGroup = mainUI.swipeResultMessageText.gameObject.AddComponent<CanvasGroup>();
+        mainUI.messageObjects = new Component[] { mainUI.messageText, mainUI.powerUpMessageText, mainUI.bossMessageCG,
+            mainUI.actionMessageText, mainUI.swipeMessageText, mainUI.swipeResultMessageText }.Select(message => message.gameObject).ToArray();
         Create<PauseUI>("PauseUI", canvas.transform);
         AdminUI adminUI = Create<AdminUI>("AdminUI", canvas.transform);
         adminUI.camera = camera;
@@ -141,6 +155,8 @@ public static class SceneBuilder
         Create<TutorialUI>("TutorialUI", canvas.transform);
         ThrowUI throwUI = Create<ThrowUI>("ThrowUI", canvas.transform);
         throwUI.gameObject.AddComponent<CanvasGroup>();
+        throwUI.maxPowerText = Create<Text>("maxPowerText", throwUI.transform);
+        mainUI.maxMessageObject = throwUI.maxPowerText.gameObject; // what "hide max message" hides
         throwUI.chargeBarSections = new Image[10];
         for (int i = 0; i < throwUI.chargeBarSections.Length; i++) {
             throwUI.chargeBarSections[i] = Create<Image>("chargeBarSection" + i, throwUI.transform);

@@ -1,4 +1,8 @@
+extern alias WheelExample;
+
+using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -156,26 +160,28 @@ public class LaunchAndTurnTests
         Assert.Equal(8, HighScoreController.GetHighScore());
     }
 
+    // Runs the wheel example holding the named key; returns what it printed.
+    static string Wheel(string key) {
+        Engine.Reset();
+        TextWriter console = Console.Out;
+        StringWriter printed = new StringWriter();
+        Console.SetOut(printed);
+        try {
+            typeof(WheelExample::Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new[] { key } });
+        } finally {
+            Console.SetOut(console);
+        }
+        return printed.ToString();
+    }
+
     [Fact]
     public void HeldArrowsSpinTheWheelAndFeedItsMotionToTheMaterial() {
-        Engine.Reset();
-        Renderer motion = null;
-        Engine.RegisterScene(0, () => {
-            ExampleWheelController wheel = new GameObject("Wheel").AddComponent<ExampleWheelController>();
-            wheel.gameObject.AddComponent<Rigidbody>();
-            motion = new GameObject("MotionVectors").AddComponent<Renderer>();
-            wheel.acceleration = 20;
-            wheel.motionVectorRenderer = motion;
-        });
-        SceneManager.LoadScene(0);
-        Rigidbody body = GameSession.Find<Rigidbody>();
-        int motionAmount = Shader.PropertyToID("_MotionAmount");
         try {
-            for (int frame = 0; frame < 30; frame++) {
-                Engine.Execute("key UpArrow");
-            }
+            Assert.Contains("_MotionAmount = 0.11", Wheel("UpArrow"));
+            Rigidbody body = GameSession.Find<Rigidbody>();
+            Renderer motion = GameSession.Find<Renderer>();
+            int motionAmount = Shader.PropertyToID("_MotionAmount");
             Assert.InRange(body.angularVelocity.x, -12.5f, -9.5f);
-            Assert.Equal(-body.angularVelocity.x / 100, motion.material.GetFloat(motionAmount), 4);
             Assert.NotEqual(0f, body.transform.rotation.x);
             Engine.Execute("wait 0.5");
             Assert.Equal(-body.angularVelocity.x / 100, motion.material.GetFloat(motionAmount), 4);
@@ -183,6 +189,7 @@ public class LaunchAndTurnTests
                 Engine.Execute("key DownArrow");
             }
             Assert.Equal(-0.25f, motion.material.GetFloat(motionAmount));
+            Assert.Contains("_MotionAmount = -0.11", Wheel("DownArrow"));
         } finally {
             Engine.Reset();
         }

@@ -55,7 +55,7 @@ public class LevelCompleteAndSkinsTests
 
     [Fact]
     public void LostLevelWithUnreportedAchievementShowsRewardThenReplays() {
-        using GameSession game = new GameSession();
+        using GameSession game = new GameSession(seed: 2);
         PersistenceHelper.SetInt(PersistenceKey.MaxServeCount, 3);
         game.Run("wait 1");
         game.TapTable();

@@ -18,6 +18,9 @@ public class MenuTests
     static string Play(GameSession game, params string[] commands) => game.Run(commands.Select(c => c.Contains(' ') ? c : "click " + c).ToArray());
     static float Shown(GameSession game, string path) => float.Parse(game.Run("show " + path).Split(" = ")[1], CultureInfo.InvariantCulture);
     static bool Muted => AudioManager.Instance.mixer.GetFloat("MasterVol", out float volume) && volume == -80;
+    // The objects of the messages MainUI shows in play, then of the max-power text.
+    static GameObject[] Messages(MainUI ui) => new Component[] { ui.messageText, ui.powerUpMessageText, ui.bossMessageCG, ui.actionMessageCanvasGroup,
+        ui.swipeMessageCanvasGroup, ui.swipeResultMessageCanvasGroup, Find<ThrowUI>().maxPowerText }.Select(message => message.gameObject).ToArray();
 
     [Fact]
     public void PauseStopsGameTimeAndResumeRestoresIt() {
@@ -40,7 +43,7 @@ public class MenuTests
 
     [Fact]
     public void StoreButtonsGivePremiumLivesAndAShield() {
-        using GameSession game = new GameSession();
+        using GameSession game = new GameSession(seed: 2);
         Assert.Contains("Purchase could not be completed. (PurchasingUnavailable)", Play(game, "wait 2", "PurchaseController.PressRestoreButton", "wait 1"));
         Assert.False(Find<LoadingUI>().canvasGroup.gameObject.activeSelf);
         Play(game, "DialogUI.PressDoneButton", "PurchaseController.PressNoAdsButton", "DialogUI.PressRefuseButton");
@@ -93,22 +96,28 @@ public class MenuTests
                 "AdminUI.EditedLevelInputText", "tap 540 1200", "down 540 300", "wait 0.2");
             Assert.Contains("Invalid level", shown);
             Assert.True(admin.bgColorImage.color == Color.clear && Find<HDeltaInputController>().thumbTracker.gameObject.activeSelf);
-            Assert.All(Find<MainUI>().messageObjects, message => Assert.False(message.activeSelf));
+            Assert.All(Messages(Find<MainUI>()), message => Assert.False(message.activeSelf));
             File.Copy(game.PrefsFile, copy);
         }
         using GameSession restarted = new GameSession(testMode: true, prefsFile: copy);
         restarted.Run("wait 1");
         TestManager test = TestManager.Instance;
         Assert.True(test.godMode && test.disableSlowMotion && test.disableBallTrailParticles && test.disableBallDeathParticles && test.enableThumbTracking);
-        Assert.True(Find<SkinManager>().AllSkins.All(skin => skin.IsOwned) && !Find<BGParticleManager>().bgParticlesOn && !Find<MainUI>().maxMessageObject.activeSelf);
+        Assert.True(Find<SkinManager>().AllSkins.All(skin => skin.IsOwned) && !Find<BGParticleManager>().bgParticlesOn);
+        GameObject[] messages = Messages(Find<MainUI>());
+        Assert.All(messages, message => Assert.False(message.activeSelf));
         Assert.True(Find<Camera>().backgroundColor == Color.red && Player.ball.GetComponent<SpriteRenderer>().sprite == test.trackerSprite);
         Assert.True(Player.tracker.gameObject.activeSelf && GameSession.Enemy.tracker.gameObject.activeSelf);
         Assert.True(Game.velocityMultiplier == 60 && Find<AdminUI>().ballSpeedSlider.value == 2 && Find<AdminUI>().godModeToggle.isOn);
+        Play(restarted, "set AdminUI.hideUIMessagesToggle.isOn false", "AdminUI.ChangedHideUIMessagesToggle");
+        Assert.True(messages.Take(6).All(message => message.activeSelf) && !messages[6].activeSelf);
+        Play(restarted, "set AdminUI.hideMaxMessageToggle.isOn false", "AdminUI.ChangedHideMaxMessageToggle");
+        Assert.True(messages[6].activeSelf);
     }
 
     [Fact]
     public void SoundsPlayAtTheirPitchStepsMuteAndHapticsFollowTheToggles() {
-        using GameSession game = new GameSession();
+        using GameSession game = new GameSession(seed: 2);
         Play(game, "wait 2", "AudioManager.PlaySuccess");
         foreach (int semitones in new[] { 0, 1, 3 }) {
             Assert.Equal(Mathf.Pow(2, semitones / 12f), Shown(game, "AudioManager.positiveAS.pitch"), 4);

@@ -29,7 +29,10 @@ public class RallyTests
     static bool Rally(GameSession game, Func<float> aim, Func<bool> done, float seconds = 60) {
         for (float t = 0; t < seconds && !done(); t += 0.25f) {
             if (GameSession.EnemyBallInFlight) game.CatchAndCounter(aim());
-            else game.Run(WaitsForTap ? new[] { "tap 540 1200", "wait 0.25" } : new[] { "wait 0.25" });
+            else {
+                if (WaitsForTap) game.Run("tap 540 1200");
+                game.WaitUntil(done, 0.25f);
+            }
         }
         return done();
     }
@@ -58,17 +61,18 @@ public class RallyTests
     }
 
     [Fact]
-    public void FromLevelFourTheEnemyThrowsTricksAndStepsForwardOrBack() {
-        using GameSession game = At(4, 2);
+    public void FromLevelFourTheEnemyThrowsTricksAndStepsTowardsThePlayer() {
+        using GameSession game = At(4, 1);
         Assert.Equal(Enemy.enemyClass.trickiness, Enemy.trickiness);
         string tricks = "";
-        bool stepped = false;
+        bool steppedNearer = false;
         Assert.True(Rally(game, () => Enemy.transform.position.x, () => {
             if (GameSession.EnemyBallInFlight) {
                 tricks += (bool)Field(Ball, "isCurveShot") ? "C" : (bool)Field(Ball, "isAcceleratingShot") ? "A" : Mathf.Abs(Enemy.currentTargetPosition.x) > 3 ? "R" : "";
             }
-            stepped |= Mathf.Abs(Enemy.transform.localPosition.y) > 0.2f;
-            return tricks.Length > 0 && stepped;
+            // a step forward (up its local y) brings the enemy nearer the player
+            steppedNearer |= Enemy.transform.localPosition.y > 0.2f && Enemy.transform.position.y - GameSession.Player.transform.position.y < 5.6f;
+            return tricks.Length > 0 && steppedNearer;
         }, 120));
     }
 
@@ -125,12 +129,8 @@ public class RallyTests
         Transform camera = Camera.main.transform;
         Vector3 rest = camera.position;
         float shake = 0;
-        Assert.True(Rally(game, () => Enemy.transform.position.x, () => {
-            shake = Mathf.Max(shake, (camera.position - rest).magnitude);
-            return !Enemy.isAlive;
-        }));
-        Assert.True(game.WaitUntil(() => camera.position == rest, 1));
-        Assert.True(shake > 0.01f);
+        Assert.True(Rally(game, () => Enemy.transform.position.x, () => !Enemy.isAlive));
+        Assert.True(game.WaitUntil(() => (shake = Mathf.Max(shake, (camera.position - rest).magnitude)) > 0.01f && camera.position == rest, 1));
         Assert.Contains(new[] { "压碎的!", "破坏的!", "破碎的!", "粉碎的!", "断裂的!", "折断的!", "撞坏的!" }, message => game.Output.Contains("messageText: " + message));
         Assert.Equal(2, Game.round);
         Assert.True(Rally(game, () => 2.5f, () => GameSession.EnemyBallInFlight));

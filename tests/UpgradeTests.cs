@@ -20,13 +20,14 @@ public class UpgradeTests
 
     [Fact]
     public void ChargeUpFillsTheBarAndTheNextCatchThrowsADrillShot() {
-        using GameSession game = new GameSession(testMode: true, seed: 2, prefsFile: Prefs(("SPECIAL_LEVEL_KEY", 7)));
+        // one offense upgrade gives the left hand, which reaches the charge-up on the far side
+        using GameSession game = new GameSession(testMode: true, seed: 2, prefsFile: Prefs(("SPECIAL_LEVEL_KEY", 7), ("OFFENSE_LEVEL_KEY", 1)));
         GameManager gameManager = GameSession.GameManager;
         Player player = GameSession.Player;
         game.Run("wait 1", "set TestManager.testChargePowerUps true");
         game.TapTable();
-        Assert.True(game.CatchAndCounter(1.5f));
-        Assert.False(gameManager.HasFullSpecialShotCharge); // one counter of ten
+        Assert.True(game.WaitUntil(() => GameSession.EnemyBallInFlight)); // the serve drops a charge-up on the side away from the player
+        Assert.False(gameManager.HasFullSpecialShotCharge);
         SpecialShotChargeUp chargeUp = GameSession.Find<SpecialShotChargeUp>();
         game.Run("down 540 300", $"move {540 + (chargeUp.transform.position.x - player.transform.position.x) * 180} 300");
         Assert.True(game.WaitUntil(() => gameManager.HasFullSpecialShotCharge, 3));
