@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class LaunchAndTurnTests
@@ -182,6 +181,7 @@ public class LaunchAndTurnTests
             Renderer motion = GameSession.Find<Renderer>();
             int motionAmount = Shader.PropertyToID("_MotionAmount");
             Assert.InRange(body.angularVelocity.x, -12.5f, -9.5f);
+            Assert.Equal(-body.angularVelocity.x / 100, motion.material.GetFloat(motionAmount), 4);
             Assert.NotEqual(0f, body.transform.rotation.x);
             Engine.Execute("wait 0.5");
             Assert.Equal(-body.angularVelocity.x / 100, motion.material.GetFloat(motionAmount), 4);
