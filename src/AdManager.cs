@@ -56,7 +56,12 @@ public class AdManager : MonoBehaviour
 
     public void CheckForInterstitialAfterLevelComplete()
     {
-        ShowFS();
+        if (ABTestOptions.InputBeforeAd) return;
+        if (Time.time - lastInterstitialTime > timeBetweenAds)
+        {
+            ShowFS();
+            lastInterstitialTime = Time.time;
+        }
     }
 
     public void ShowInterstitialForShield()

@@ -472,10 +472,10 @@ public class Ball : MonoBehaviour
             var directionToPlayer = GameManager.Instance.player.TargetPosition() - transform.position;
             var directionToPlayerRotation = MathHelper.DirectionToRotation(directionToPlayer);
             var ballRotation = MathHelper.DirectionToRotation(velocity);
-            // Heading and direction to the player are compared as z angles in degrees; the sign
-            // says which way to steer.
-            var diffSign = Mathf.Sign(ballRotation.eulerAngles.z - directionToPlayerRotation.eulerAngles.z);
-            var diffAbs = Mathf.Abs(ballRotation.eulerAngles.z - directionToPlayerRotation.eulerAngles.z);
+            // Heading and direction to the player are compared as z angles in degrees, the short way
+            // round; the sign says which way to steer.
+            var diffSign = Mathf.Sign(Mathf.DeltaAngle(directionToPlayerRotation.eulerAngles.z, ballRotation.eulerAngles.z));
+            var diffAbs = Mathf.Abs(Mathf.DeltaAngle(directionToPlayerRotation.eulerAngles.z, ballRotation.eulerAngles.z));
 
             // Within 5 degrees the curl particles give way to the acceleration particles.
             if (diffAbs < 5) {

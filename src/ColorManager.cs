@@ -162,9 +162,9 @@ public class ColorManager : MonoBehaviour, ISkinChangeListener
             mode = GradientMode.Fixed,
             colorKeys = new []
             {
-                new GradientColorKey (255f * Color.Lerp(color, backgroundColor, .75f), .33f),
-                new GradientColorKey (255f * Color.Lerp(color, backgroundColor, .85f), .66f),
-                new GradientColorKey (255f * Color.Lerp(color, backgroundColor, .95f), 1f)
+                new GradientColorKey (Color.Lerp(color, backgroundColor, .75f), .33f),
+                new GradientColorKey (Color.Lerp(color, backgroundColor, .85f), .66f),
+                new GradientColorKey (Color.Lerp(color, backgroundColor, .95f), 1f)
             }
         };
 

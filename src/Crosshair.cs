@@ -45,8 +45,10 @@ public class Crosshair : MonoBehaviour
     {
         isMobile = true;
 
-        // The colour and scale are reset before the loops start, so every Show pulses from the
-        // same values every 0.1s.
+        // The running fade and grow, or an earlier pulse, are killed and the colour and scale reset
+        // before the loops start, so every Show pulses from the same values every 0.1s.
+        spriteRenderer.DOKill();
+        transform.DOKill();
         spriteRenderer.color = ColorHelper.BackgroundColor;
         spriteRenderer.DOColor(ColorHelper.PlayerColor, 0.1f).SetLoops(-1, LoopType.Yoyo);
         transform.localScale = Vector3.one;

@@ -8,6 +8,7 @@ public class DialogUI : MonoBehaviour
     public Text messageText;
     public GameObject doneButton;
     public GameObject twoButtons;
+    public Text acceptButtonText;
 
     public CanvasGroup[] doneButtonModeCanvasGroups;
     public CanvasGroup[] twoButtonModeCanvasGroups;
@@ -38,6 +39,7 @@ public class DialogUI : MonoBehaviour
 
         this.acceptAction = acceptAction;
         messageText.text = message;
+        acceptButtonText.text = acceptText;
         twoButtons.SetActive(true);
         doneButton.SetActive(false);
 

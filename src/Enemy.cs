@@ -586,6 +586,8 @@ public class Enemy : Actor, ISkinChangeListener
         minThinkDuration = enemyClass.minThinkDuration / responseModifier;
         maxThinkDuration = enemyClass.maxThinkDuration / responseModifier;
         xSmoothTime = enemyClass.xSmoothTime / responseModifier;
+        accuracy = enemyClass.accuracy;
+        bodyTargetingPreference = enemyClass.bodyTargetingPreference;
 
         if (gameManager.onTutorial)
         {
@@ -611,9 +613,7 @@ public class Enemy : Actor, ISkinChangeListener
             trickiness = 0f;
         }
 
-        accuracy = enemyClass.accuracy;
         missFactor = enemyClass.missFactor;
-        bodyTargetingPreference = enemyClass.bodyTargetingPreference;
         rightHandSize = enemyClass.rightHandSize;
         leftHandSize = enemyClass.leftHandSize;
         handForegroundBlend = enemyClass.handForegroundBlend;

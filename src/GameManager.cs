@@ -589,7 +589,7 @@ public class GameManager : MonoBehaviour, ISkinChangeListener
                 colorManager.nextPlayerBackgroundParticles, colorManager.nextEnemyBackgroundParticles};
             foreach (ParticleSystem newBgParticle in newBgParticles) {
                 newBgParticle.transform.position = Vector3.down * 10;
-                newBgParticle.gameObject.SetActive(true);
+                newBgParticle.gameObject.SetActive(bgParticleManager.bgParticlesOn);
                 newBgParticle.transform.DOMoveY(0, duration)
                     .SetEase(Ease.InOutQuad);
                 var noise = newBgParticle.noise;
@@ -605,6 +605,7 @@ public class GameManager : MonoBehaviour, ISkinChangeListener
             colorManager.currentEnemyBackgroundParticles = colorManager.nextEnemyBackgroundParticles;
             colorManager.nextPlayerBackgroundParticles = oldCurrentPlayerBackgroundParticles;
             colorManager.nextEnemyBackgroundParticles = oldCurrentEnemyBackgroundParticles;
+            Invoke("DeactivateNextBGParticles", duration);
 
             UpdateEnemyColor();
             UpdateColor(true);

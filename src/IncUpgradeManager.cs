@@ -124,6 +124,7 @@ public class IncUpgradeManager : MonoBehaviour
 
     public void Reset()
     {
+        offenseUpgradeLevel = defenseUpgradeLevel = specialUpgradeLevel = 0;
         SaveUpgradeLevel(IncUpgradeType.Offense, 0);
         SaveUpgradeLevel(IncUpgradeType.Defense, 0);
         SaveUpgradeLevel(IncUpgradeType.Special, 0);

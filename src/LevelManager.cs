@@ -61,14 +61,14 @@ public class LevelManager : MonoBehaviour {
     /// </summary>
     public int RoundIndexForLevel(int levelNo) {
         int roundCount = 0;
-        for(int level = 0; level < levelNo; level++) {
+        for(int level = 1; level <= levelNo; level++) {
             if(ABTestOptions.BossesWithMultipleHP) {
-                Level levelObject = LevelForLevelNo(levelNo);
-                EnemyClass bossClass = levelObject.bossClasses[((levelNo - 1) / levels.Length)
+                Level levelObject = LevelForLevelNo(level);
+                EnemyClass bossClass = levelObject.bossClasses[((level - 1) / levels.Length)
                     % levelObject.bossClasses.Length];
-                roundCount += (bossClass.maxHitPoints - 1 + LengthForLevel(levelNo));
+                roundCount += (bossClass.maxHitPoints - 1 + LengthForLevel(level));
             } else {
-                roundCount += LengthForLevel(levelNo);
+                roundCount += LengthForLevel(level);
             }
         }
         return roundCount;

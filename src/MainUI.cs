@@ -274,7 +274,7 @@ public class MainUI : MonoBehaviour, ISkinChangeListener
 	public void ShowLoseMessage()
 	{
 		messageText.text = "游戏失败";
-		ShowMessage(ActorType.Enemy);
+		ShowMessage(ActorType.Enemy, false);
 	}
 
 	public void ShowMoveLearnedMessage()

@@ -101,7 +101,7 @@ public class Player : Actor, ISkinChangeListener
             Mathf.SmoothDamp(transform.position.x, inputController.targetX, ref xVelocity, xSmoothTime * distance, maxXSpeed, Time.fixedDeltaTime);
 
             float XAcceleration = xVelocity - prevXVel;
-            float maxAcc = maxXAcceleration;
+            float maxAcc = maxXAcceleration * Time.fixedDeltaTime;
 
             if (XAcceleration > maxAcc)
             {

@@ -24,6 +24,7 @@ public class SpecialShotController : MonoBehaviour {
         if (mouseDown) {
             initialPosition = Input.mousePosition;
         }
+        CancelInvoke("EndDetection");
         Invoke("EndDetection", duration);
     }
 

@@ -3,6 +3,7 @@ extern alias WheelExample;
 using System;
 using System.IO;
 using System.Reflection;
+using DG.Tweening;
 using UnityEngine;
 using Xunit;
 
@@ -101,6 +102,11 @@ public class LaunchAndTurnTests
         Crosshair crosshair = GameSession.Find<Crosshair>();
         Assert.Equal(-1.5f, crosshair.transform.position.x, 1);
         Assert.Equal(GameSession.Enemy.transform.position.y, crosshair.transform.position.y, 3);
+        // shown again before the hide's fade ends, and once more (a catch after a special shot): one pulse
+        crosshair.Hide();
+        crosshair.Show();
+        crosshair.Show();
+        Assert.Equal((1, 1), (crosshair.transform.DOKill(), crosshair.GetComponent<SpriteRenderer>().DOKill()));
     }
 
     [Fact]

@@ -153,7 +153,7 @@ public class MenuTests
         Assert.Contains("rewarded video shown", Play(game, "SkinsUI.PressWatchAdForCoinButton"));
         Assert.Equal(coins + 30, CoinManager.GetCoins());
         Game.ShowLevelCompleteUI();
-        Assert.Contains("interstitial shown", Play(game, "wait 1", "LevelCompleteUI.PressContinueButton"));
+        Assert.DoesNotContain("interstitial shown", Play(game, "wait 1", "LevelCompleteUI.PressContinueButton")); // the next input shows it
         Assert.Contains("[Analytics] level_complete Level 1", game.Output);
     }
 

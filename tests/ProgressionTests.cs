@@ -39,6 +39,8 @@ public class ProgressionTests
         Assert.True(game.WaitUntil(() => mainUI.levelProgressFill.fillAmount == 1f / 3, 5));
         Assert.NotEqual(firstColor, ColorManager.Instance.enemyColor);
         Assert.NotSame(firstBackground, ColorManager.Instance.currentEnemyBackgroundParticles);
+        Color tint = ColorManager.Instance.currentEnemyBackgroundParticles.main.startColor.gradient.colorKeys[0].color;
+        Assert.True(tint == Color.Lerp(ColorManager.Instance.enemyColor, ColorManager.Instance.backgroundColor, .75f));
         string shown = TapUntil(game, () => Game.gameState == GameState.Complete);
         Assert.Contains("bossNameText: 怪兽!!!", shown);
         Assert.True(GameSession.Enemy.IsBoss);
@@ -175,6 +177,7 @@ public class ProgressionTests
             lengths[level - 1] = levels.LevelLength;
         }
         Assert.Equal(new[] { 3, 5, 5, 4, 3, 5, 7, 5, 7, 3 }, lengths);
+        Assert.Equal(3 + 5 + 5, levels.RoundIndexForLevel(3)); // the rounds before level 4, which pick its colours
         levels.levelNo = 1;
         Assert.Same(levels.levels[0].mookClass, levels.GetEnemyClass(1, 2));
         Assert.Same(levels.levels[0].bossClasses[0], levels.GetEnemyClass(1, 3));

@@ -3,8 +3,9 @@ using Xunit;
 
 public class TutorialTests
 {
+    // Ends back in the middle, where the catch lesson's ball, thrown at the body, is in the hand's reach.
     static string LearnToMove(GameSession game) =>
-        game.Run("wait 1", "down 540 960", "move 30 960", "wait 4", "move 1050 960", "wait 7", "up", "wait 4");
+        game.Run("wait 1", "down 540 960", "move 30 960", "wait 4", "move 1050 960", "wait 7", "move 540 960", "wait 4", "up", "wait 1");
 
     [Fact]
     public void FirstRunTutorialIsPlayedThroughAndSaved() {
@@ -12,6 +13,8 @@ public class TutorialTests
         Assert.Contains("不错!", LearnToMove(game));
         Assert.True(GameSession.GameManager.onTutorial);
         game.TapTable();
+        Assert.True(game.WaitUntil(() => GameSession.EnemyBallInFlight));
+        Assert.Equal(GameSession.Player.transform.position.x, GameSession.CrossingX(-2.9f), 1); // the tutorial enemy throws at the body
         Assert.True(game.CatchAndCounter(GameSession.Enemy.transform.position.x));
         Assert.Contains("教学完成!", game.Run("wait 4"));
         Assert.True(TutorialController.GetHasCompletedTutorial());

@@ -245,6 +245,8 @@ namespace UnityEngine
         internal static void AddInvoke(MonoBehaviour mb, string method, float time) =>
             invocations.Add(new Invocation { target = mb, method = method, due = Time.timeD + Math.Max(0, time), seq = ++sequence });
 
+        internal static void CancelInvoke(MonoBehaviour mb, string method) => invocations.RemoveAll(i => i.target == mb && i.method == method);
+
         static void RunInvokes()
         {
             var due = invocations.Where(i => i.due <= Time.timeD + 1e-9).OrderBy(i => i.due).ThenBy(i => i.seq).ToList();
