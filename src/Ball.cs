@@ -474,8 +474,9 @@ public class Ball : MonoBehaviour
             var ballRotation = MathHelper.DirectionToRotation(velocity);
             // Heading and direction to the player are compared as z angles in degrees, the short way
             // round; the sign says which way to steer.
-            var diffSign = Mathf.Sign(Mathf.DeltaAngle(directionToPlayerRotation.eulerAngles.z, ballRotation.eulerAngles.z));
-            var diffAbs = Mathf.Abs(Mathf.DeltaAngle(directionToPlayerRotation.eulerAngles.z, ballRotation.eulerAngles.z));
+            var diff = Mathf.DeltaAngle(directionToPlayerRotation.eulerAngles.z, ballRotation.eulerAngles.z);
+            var diffSign = Mathf.Sign(diff);
+            var diffAbs = Mathf.Abs(diff);
 
             // Within 5 degrees the curl particles give way to the acceleration particles.
             if (diffAbs < 5) {
