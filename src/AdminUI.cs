@@ -236,8 +236,7 @@ public class AdminUI : MonoBehaviour
 
     public void EditedColorBGInputText()
     {
-        bool parsed = ColorUtility.TryParseHtmlString(this.bgColorInputField.text, out Color result);
-        if (parsed == true)
+        if (ColorUtility.TryParseHtmlString(this.bgColorInputField.text, out Color result))
         {
             this.bgColorImage.color = result;
             PersistenceHelper.SetString(PersistenceKey.BackgroundColor, this.bgColorInputField.text);

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Analytics;
 
@@ -21,11 +20,6 @@ public static class AnalyticsManager
     {
         if (disabled) return;
         
-        Dictionary<string, object> eventParameters = new Dictionary<string, object>() 
-        {
-            { "level", level }
-        };
-        
         Debug.Log("Level Complete: " + level);
 
         AnalyticsEvent.LevelComplete("Level " + level);
@@ -36,11 +30,6 @@ public static class AnalyticsManager
     public static void LevelFailed(int level)
     {
         if (disabled) return;
-        
-        Dictionary<string, object> eventParameters = new Dictionary<string, object>() 
-        {
-            { "level", level }
-        };
         
         Debug.Log("Level Failed: " + level);
 

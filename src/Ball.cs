@@ -254,9 +254,8 @@ public class Ball : MonoBehaviour
         }
 
         var collider = collision.collider;
-        var ballType = ballOwner;
 
-        if (ballType == ActorType.Player) {
+        if (ballOwner == ActorType.Player) {
             if(collider.CompareTag("Enemy")) {
                 // Moving the ball to the contact point before Die makes the death burst appear
                 // where it struck.
@@ -404,7 +403,7 @@ public class Ball : MonoBehaviour
     public void MakeItAccelerate(int power) {
         // Normalised power: power 60 gives vForce 0.5, a push of 30 along the flight direction
         // each physics step.
-        vForce = (float)power / (float)MaxPower;
+        vForce = (float)power / MaxPower;
         isAcceleratingShot = true;
 
         if (TestManager.Instance.disableBallTrailParticles)

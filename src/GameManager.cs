@@ -410,7 +410,7 @@ public class GameManager : MonoBehaviour, ISkinChangeListener
                 mainUI.ShowSpecialShotChargeBar();
             }
         } else {
-            mainUI.levelProgressFill.DOFillAmount((float)(round - 1) / (float)currentLevelLength, tweenDuration)
+            mainUI.levelProgressFill.DOFillAmount((float)(round - 1) / currentLevelLength, tweenDuration)
                 .SetEase(Ease.InOutQuad);
         }
 
@@ -619,7 +619,7 @@ public class GameManager : MonoBehaviour, ISkinChangeListener
             turnOwner = round % 2 == 0 ? ActorType.Player : ActorType.Enemy;
 
             // update progress bar
-            mainUI.levelProgressFill.DOFillAmount((float)(round - 1) / (float)currentLevelLength, duration)
+            mainUI.levelProgressFill.DOFillAmount((float)(round - 1) / currentLevelLength, duration)
                 .SetEase(easeType);
 
             Invoke("RestartTurn", duration);
@@ -931,11 +931,9 @@ public class GameManager : MonoBehaviour, ISkinChangeListener
     public void UpdateVelocityMultiplier() {
 
         TestManager testManager = TestManager.Instance;
-        bool testVelocityMultiplier = testManager.overrideBallSpeed;
-        float testVelocityMultiplierValue = testManager.ballSpeedMultiplier;
 
-        if (testVelocityMultiplier) {
-            velocityMultiplier = BaseVelocityMultiplier * testVelocityMultiplierValue;
+        if (testManager.overrideBallSpeed) {
+            velocityMultiplier = BaseVelocityMultiplier * testManager.ballSpeedMultiplier;
         }
         else {
             velocityMultiplier = BaseVelocityMultiplier;

@@ -134,9 +134,7 @@ public class Hand : MonoBehaviour
         // foreground by handForegroundBlend; a blend of 0 leaves that step unchanged.
         Color actorColor = ColorManager.Instance.ColorForActorType(owner.actorType);
         Color midColor = Color.Lerp(actorColor, ColorHelper.BackgroundColor, handBackgroundBlend);
-        Color endColor = Color.Lerp(midColor, ColorHelper.ForegroundColor, handForegroundBlend);
-
-        handColor = endColor;
+        handColor = Color.Lerp(midColor, ColorHelper.ForegroundColor, handForegroundBlend);
         spriteRenderer.color = handColor;
     }
 

@@ -23,7 +23,7 @@ public static class UIHelper {
         get
         {
             // Width over height, so a value below the threshold means a narrower, taller screen.
-            var aspectRatio = (float)Screen.width / (float)Screen.height;
+            var aspectRatio = (float)Screen.width / Screen.height;
             return aspectRatio < 0.56214863f;
         }
     }
