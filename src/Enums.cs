@@ -1,8 +1,7 @@
 /*
  * The game's small enums. Where a caller casts or indexes by the number, the order is that
- * caller's: HandSize (UpgradeManager casts 1 to Normal and 2 to Large), UpgradeType (the index of
- * an upgrade list and of the level that unlocks it), AchievementType and PersistenceKey (their
- * names make up saved keys).
+ * caller's: UpgradeType (the index of an upgrade list and of the level that unlocks it),
+ * AchievementType and PersistenceKey (their names make up saved keys).
  */
 
 public enum GameState { Ongoing, Complete, Paused }

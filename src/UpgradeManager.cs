@@ -54,7 +54,7 @@ public class UpgradeManager : MonoBehaviour {
                 }
             }
             else {
-                return (HandSize)(HasBiggerHands ? 2 : 1);
+                return HasBiggerHands ? HandSize.Large : HandSize.Normal;
             }
         }
     }
@@ -73,7 +73,7 @@ public class UpgradeManager : MonoBehaviour {
                 }
             }
             else {
-                return (HandSize)(HasBiggerHands ? 2 : 1);
+                return HasBiggerHands ? HandSize.Large : HandSize.Normal;
             }
         }
     }
@@ -114,8 +114,8 @@ public class UpgradeManager : MonoBehaviour {
         get {
             if(ABTestOptions.IncrementalUpgrades) {
                 int upgradeLevel = incUpgradeManager.UpgradeLevel(IncUpgradeType.Defense);
-                int dodgeTier = upgradeLevel / 2;
-                return dodgeTier * 0.05f;
+                int cheatDeathTier = upgradeLevel / 2;
+                return cheatDeathTier * 0.05f;
             }
             else {
                 return GetCurrentUpgradeTier(UpgradeType.CheatDeath) * 0.05f;
