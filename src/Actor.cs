@@ -152,23 +152,20 @@ public class Actor : MonoBehaviour
 
 		// animation
 		float originDuration = 3f * currentPower / ball.MaxPower;
-		float preP;
-		float p;
-		
-		preP = 20f + 150f * currentPower / ball.MaxPower;
-		p = preP + 60;
+		float windUpAngle = 20f + 150f * currentPower / ball.MaxPower;
+		float throwAngle = windUpAngle + 60;
 
 		if (holdingHand == HandSide.Left) {
-			preP = -preP;
-			p = -p;
+			windUpAngle = -windUpAngle;
+			throwAngle = -throwAngle;
 		}
 
-		var s = DG.Tweening.DOTween.Sequence();
-		s.Append(transform.DOLocalRotate(new Vector3(0, 0, -preP), originDuration, DG.Tweening.RotateMode.LocalAxisAdd)
+		var throwSequence = DG.Tweening.DOTween.Sequence();
+		throwSequence.Append(transform.DOLocalRotate(new Vector3(0, 0, -windUpAngle), originDuration, DG.Tweening.RotateMode.LocalAxisAdd)
 			.SetEase(DG.Tweening.Ease.InOutSine));
-		s.Append(transform.DOLocalRotate(new Vector3(0, 0, p), 0.1f, DG.Tweening.RotateMode.LocalAxisAdd)
+		throwSequence.Append(transform.DOLocalRotate(new Vector3(0, 0, throwAngle), 0.1f, DG.Tweening.RotateMode.LocalAxisAdd)
 			.SetEase(DG.Tweening.Ease.InSine));
-		s.Append(transform.DOLocalRotate(new Vector3(0, 0, 0), 0.5f, DG.Tweening.RotateMode.Fast)
+		throwSequence.Append(transform.DOLocalRotate(new Vector3(0, 0, 0), 0.5f, DG.Tweening.RotateMode.Fast)
 			.SetEase(DG.Tweening.Ease.InOutSine));
 
 		Invoke("ThrowBall", 0.1f + originDuration);
@@ -192,7 +189,7 @@ public class Actor : MonoBehaviour
 
 		ball.ResumeRigidBody();
 
-		int randPower = currentPower;
+		int speedPower = currentPower;
 
 		// Tricks
 		if (trickiness > Random.value)
@@ -206,7 +203,7 @@ public class Actor : MonoBehaviour
 					(transform.localRotation.eulerAngles.z > 90f ? -1 : 1)
 					;
 
-				randPower = Mathf.Max(2 * currentPower / 3, ball.MaxPower / 10);
+				speedPower = Mathf.Max(2 * currentPower / 3, ball.MaxPower / 10);
 				ball.MakeItCurve((int)-inwards);
 			}
 			else if (
@@ -220,7 +217,7 @@ public class Actor : MonoBehaviour
 					;
 
 				currentPower = Mathf.Max(currentPower, ball.MaxPower / 4);
-				randPower = currentPower;
+				speedPower = currentPower;
 
 				float x0 = currentTargetPosition.x;
 
@@ -232,14 +229,14 @@ public class Actor : MonoBehaviour
 			else
 			{
 				// constant deceleration of lenght * acceleration(~speed at origin)
-				randPower = Mathf.Max(currentPower / 12, ball.MaxPower / 12);
+				speedPower = Mathf.Max(currentPower / 12, ball.MaxPower / 12);
 				ball.MakeItAccelerate(currentPower);
 			}
 		}
 		else if (isThrowingEagleShot)
 		{
 			currentPower = 2 * ball.MaxPower / 5;
-			randPower = currentPower;
+			speedPower = currentPower;
 
 			// Transpose shot to the opponent's side
 			float inwards = transform.position.x - opponent.position.x > 0f ? -1f : 1f;
@@ -254,7 +251,7 @@ public class Actor : MonoBehaviour
 		else if (isThrowingDrillShot)
 		{
 			currentPower = ball.MaxPower;
-			randPower = 1;
+			speedPower = 1;
 			ball.isSureKill = true;
 			ball.MakeItADrillShot();
 			
@@ -269,7 +266,7 @@ public class Actor : MonoBehaviour
 					;
 
 			currentPower = 3 * ball.MaxPower / 4;
-			randPower = currentPower;
+			speedPower = currentPower;
 
 			float x0 = currentTargetPosition.x;
 
@@ -286,7 +283,7 @@ public class Actor : MonoBehaviour
 		else if (isThrowingPowerShot)
 		{
 			currentPower = ball.MaxPower;
-			randPower = currentPower;
+			speedPower = currentPower;
 			ball.isSureKill = true;
 			ball.extraTrailParticles.gameObject.SetActive(true);
 			ball.extraTrailParticles.Play();
@@ -297,7 +294,7 @@ public class Actor : MonoBehaviour
 		else if (isThrowingDragonShot)
 		{
 			currentPower = ball.MaxPower;
-			randPower = currentPower;
+			speedPower = currentPower;
 			ball.isSureKill = true;
 			
 			ball.MakeItADragonShot();
@@ -319,7 +316,7 @@ public class Actor : MonoBehaviour
 					;
 
 			currentPower = ball.MaxPower;
-			randPower = currentPower;
+			speedPower = currentPower;
 
 			float x0 = currentTargetPosition.x;
 
@@ -343,7 +340,7 @@ public class Actor : MonoBehaviour
 		else if (isThrowingEnergyShot)
 		{
 			currentPower = ball.MaxPower;
-			randPower = currentPower;
+			speedPower = currentPower;
 			ball.isSureKill = true;
 			ball.trailParticles.Stop();
 
@@ -365,12 +362,12 @@ public class Actor : MonoBehaviour
 		Rigidbody2D ballRb = ball.GetComponent<Rigidbody2D>();
 		
 		ball.power = currentPower;
-		ballRb.velocity = direction * gameManager.velocityMultiplier * randPower / ball.MaxPower;
+		ballRb.velocity = direction * gameManager.velocityMultiplier * speedPower / ball.MaxPower;
 
 		// audio and visual (speed lines)
-		float randPitch = 0.5f + 1.2f * randPower / ball.MaxPower;
-		AudioManager.Instance.PlayWhoosh(randPitch, randPitch);
-		if (randPower >= ball.MaxPower)
+		float whooshPitch = 0.5f + 1.2f * speedPower / ball.MaxPower;
+		AudioManager.Instance.PlayWhoosh(whooshPitch, whooshPitch);
+		if (speedPower >= ball.MaxPower)
 			PlayHeavySpeedEffect();
 		else
 			PlayLightSpeedEffect();
@@ -441,7 +438,6 @@ public class Actor : MonoBehaviour
 		isThrowing = true;
 		actorRigidBody.simulated = false;
 
-		int randPower = currentPower;
 		currentPower = Mathf.Clamp(ball.power + counterPowerBonus + Random.Range(0, powerVolatility + 1), power + counterPowerBonus, ball.MaxPower);
 		currentAccuracy = accuracy;
 
@@ -667,8 +663,8 @@ public class Actor : MonoBehaviour
 		}
 
 		// shake
-		float camShakeStrength = Mathf.Lerp(0.09f, 0.12f, (float)ball.power / (float)ball.MaxPower);
-		float camShakeDuration = Mathf.Lerp(0.2f, 0.5f, (float)ball.power / (float)ball.MaxPower);
+		float camShakeStrength = Mathf.Lerp(0.09f, 0.12f, (float)ball.power / ball.MaxPower);
+		float camShakeDuration = Mathf.Lerp(0.2f, 0.5f, (float)ball.power / ball.MaxPower);
 		CameraShake.Shake(camShakeStrength, camShakeDuration, transform.up);
 
 		AudioManager.Instance.PlayCrash();

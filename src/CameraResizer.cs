@@ -20,7 +20,7 @@ public class CameraResizer : MonoBehaviour
         Camera camera = GetComponent<Camera>();
 
         // aspect ratio
-        float aspect = (float)Screen.width / (float)Screen.height;
+        float aspect = (float)Screen.width / Screen.height;
 
         // desired aspect ratio
         float targetaspect = 0.5628518f; // 600x1066
@@ -34,9 +34,9 @@ public class CameraResizer : MonoBehaviour
 
         // On narrower screens the size is 12 × height / width / 4, so 1080×2340 gives 6.5. At the
         // target aspect this gives about 5.33, which matches the wide-screen value.
-        float viewportHeight = 12;
-        float viewportWidth = viewportHeight / Screen.width * Screen.height;
+        float viewportWidth = 12;
+        float viewportHeight = viewportWidth / Screen.width * Screen.height;
 
-        camera.orthographicSize = viewportWidth / 4;
+        camera.orthographicSize = viewportHeight / 4;
     }
 }

@@ -22,8 +22,7 @@ public class CoinManager : MonoBehaviour
         
         if (testManager.ChangeCoins)
         {
-            int newCoins = testManager.coins;
-            SetCoins(newCoins);
+            SetCoins(testManager.coins);
         }
     }
     
@@ -119,20 +118,20 @@ public class CoinManager : MonoBehaviour
     
     public static void EarnCoins(int earnedCoins)
     {
-        int newTendieTotal = GetCoins();
+        int newCoinTotal = GetCoins();
 
-        newTendieTotal += earnedCoins;
+        newCoinTotal += earnedCoins;
         
-        SetCoins(newTendieTotal);
+        SetCoins(newCoinTotal);
     }
     
     public static void SpendCoins(int spentCoins)
     {
-        int newTendieTotal = GetCoins();
+        int newCoinTotal = GetCoins();
 
-        newTendieTotal -= spentCoins;
+        newCoinTotal -= spentCoins;
 
-        SetCoins(newTendieTotal);
+        SetCoins(newCoinTotal);
     }
 
     public static bool CanAfford(int coins)

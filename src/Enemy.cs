@@ -210,9 +210,9 @@ public class Enemy : Actor, ISkinChangeListener
         SignalRest();
 
         bool isExtraLifeAvailable = hasAnExtraLife && !hasUsedExtraLife;
-        bool isImpactInsignificant = !(ABTestOptions.BossesWithMultipleHP && hitPoints > 1);
+        bool isFinalHit = !(ABTestOptions.BossesWithMultipleHP && hitPoints > 1);
 
-        if ((ball.power >= ball.MaxPower || IsBoss || ball.isSureKill) && !isExtraLifeAvailable && isImpactInsignificant)
+        if ((ball.power >= ball.MaxPower || IsBoss || ball.isSureKill) && !isExtraLifeAvailable && isFinalHit)
         {
             if (!TestManager.Instance.disableSlowMotion)
             {
@@ -242,17 +242,17 @@ public class Enemy : Actor, ISkinChangeListener
                 Invoke("EnableTrails", delay);
 
                 Vector3 localTarget = transform.localPosition - 10f * Vector3.up;
-                Vector3 localTarget2 = new Vector3(0f, currentPosY);
+                Vector3 reboundTarget = new Vector3(0f, currentPosY);
                 Sequence sequence = DOTween.Sequence();
                 sequence.Append(transform.DOLocalMove(localTarget, duration).SetEase(Ease.Linear));
                 sequence.AppendInterval(idleInterval);
-                sequence.Append(transform.DOLocalMove(localTarget2, reboundInterval).SetEase(Ease.InOutSine));
+                sequence.Append(transform.DOLocalMove(reboundTarget, reboundInterval).SetEase(Ease.InOutSine));
 
                 float minStrength = 0.09f;
                 float maxStrength = 0.12f;
                 float minDuration = 0.2f;
                 float maxDuration = 0.5f;
-                float ratio = (float) ball.power / (float) ball.MaxPower;
+                float ratio = (float) ball.power / ball.MaxPower;
 
                 float strength = Mathf.Lerp(minStrength, maxStrength, ratio);
                 float shakeDuration = Mathf.Lerp(minDuration, maxDuration, ratio);
@@ -563,18 +563,18 @@ public class Enemy : Actor, ISkinChangeListener
         float difficultyLevelModifier = Mathf.LerpUnclamped(1f, 2f, bossDifficultyLevel / 18f);
 
         // Enemy difficulty.
-        float randomReactionModifier;
+        float levelReactionModifier;
 
         if (level <= difficultyRampThreshold)
         {
-            randomReactionModifier = Mathf.LerpUnclamped(0.4f, 1f, (level - 1f)/40f);
+            levelReactionModifier = Mathf.LerpUnclamped(0.4f, 1f, (level - 1f)/40f);
         }
         else
         {
-            randomReactionModifier = 0.61f + Mathf.LerpUnclamped(0f, 0.6f, (level - difficultyRampThreshold - 1f)/80f);
+            levelReactionModifier = 0.61f + Mathf.LerpUnclamped(0f, 0.6f, (level - difficultyRampThreshold - 1f)/80f);
         }
 
-        responseModifier = randomReactionModifier * difficultyLevelModifier;
+        responseModifier = levelReactionModifier * difficultyLevelModifier;
         float responseCoeff = Mathf.Clamp(responseModifier, 1f, ABTestOptions.HigherSpeedCap ? 3f : 2f) * ABTestOptions.SpeedMultiplier;
         print("bossDifficultyLevel: " + bossDifficultyLevel + ", DynamicDifficultyModifier: " + gameManager.DynamicDifficultyModifier +", responseModifier: " + responseModifier);
 

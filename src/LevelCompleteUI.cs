@@ -470,10 +470,10 @@ public class LevelCompleteUI : MonoBehaviour, ISkinChangeListener
 
     public void PressDoubleCoinButton()
     {
-        VoodooSauce.ShowInterstitial(HandleAction);
+        VoodooSauce.ShowInterstitial(DoubleCoins);
     }
 
-    private void HandleAction()
+    private void DoubleCoins()
     {
         AudioManager.Instance.PlayRicherPositive(2);
 
@@ -506,7 +506,7 @@ public class LevelCompleteUI : MonoBehaviour, ISkinChangeListener
             }
         }
         skinsProgressText.text = ownedSkins + " / " + totalSkins;
-        float skinsProgress = ((float)ownedSkins) / ((float)totalSkins);
+        float skinsProgress = (float)ownedSkins / totalSkins;
 
         skinsProgressImage.DOFillAmount(skinsProgress, 0.25f).SetDelay(0.5f).SetEase(Ease.InOutBack);
 
@@ -515,7 +515,7 @@ public class LevelCompleteUI : MonoBehaviour, ISkinChangeListener
         int completedLevels = Mathf.Min(gameManager.LevelNo, maxLevel);
 
         upgradesProgressText.text = completedLevels + " / " + maxLevel;
-        float upgradesProgress = ((float)completedLevels) / ((float)maxLevel); 
+        float upgradesProgress = (float)completedLevels / maxLevel; 
 
         upgradesProgressImage.DOFillAmount(upgradesProgress, 0.25f).SetDelay(0.5f).SetEase(Ease.InOutBack);
     }

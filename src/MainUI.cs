@@ -243,21 +243,21 @@ public class MainUI : MonoBehaviour, ISkinChangeListener
 
 	public void ShowMookWinMessage(int round)
 	{
-		string name;
+		string message;
 		if(round > 3)
 		{
-			name = lateRoundWinMessageBag.Pick();
+			message = lateRoundWinMessageBag.Pick();
 		}
 		else if(round > 2)
 		{
-			name = midRoundWinMessageBag.Pick();
+			message = midRoundWinMessageBag.Pick();
 		}
 		else
 		{
-			name = earlyRoundWinMessageBag.Pick();
+			message = earlyRoundWinMessageBag.Pick();
 		}
 
-		ShowWinMessage(name);
+		ShowWinMessage(message);
 	}
 
 	public void ShowAceMessage()
@@ -394,27 +394,26 @@ public class MainUI : MonoBehaviour, ISkinChangeListener
 	void UpdateButtonProgress()
 	{
 		Skin[] allSkins = gameManager.skinManager.AllSkins;
-		int skinCount = 0;
-		int skinsOwned = allSkins.Length;
+		int ownedSkins = 0;
+		int totalSkins = allSkins.Length;
 
 		foreach(Skin skin in allSkins)
 		{
 			if(skin.IsOwned)
 			{
-				skinCount++;
+				ownedSkins++;
 			}
 		}
 
-		skinsProgressText.text = skinCount + " / " + skinsOwned;
-		float skinsProgress = (float)skinCount / (float)skinsOwned;
+		skinsProgressText.text = ownedSkins + " / " + totalSkins;
+		float skinsProgress = (float)ownedSkins / totalSkins;
 		skinsProgressImage.fillAmount = skinsProgress;
 
 		int maxLevel = 63;
 		int upgradeCount = Mathf.Min(gameManager.LevelNo - 1, maxLevel);
-		int upgradesAvailable = maxLevel;
 
-		upgradesProgressText.text = upgradeCount + " / " + upgradesAvailable;
-		float upgradesProgress = (float)upgradeCount / (float)upgradesAvailable;
+		upgradesProgressText.text = upgradeCount + " / " + maxLevel;
+		float upgradesProgress = (float)upgradeCount / maxLevel;
 		upgradesProgressImage.fillAmount = upgradesProgress;
 	}
 
@@ -934,7 +933,7 @@ public class MainUI : MonoBehaviour, ISkinChangeListener
 		}
 		else
 		{
-			levelProgressFill.DOFillAmount((float)levelProgress / (float)gameManager.currentLevelLength, 0.25f).SetEase(Ease.InOutBack);
+			levelProgressFill.DOFillAmount((float)levelProgress / gameManager.currentLevelLength, 0.25f).SetEase(Ease.InOutBack);
 		}
 	}
 

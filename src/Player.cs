@@ -290,10 +290,10 @@ public class Player : Actor, ISkinChangeListener
                 moveDown.Append(transform.DOLocalMove(movePos, presentationTime)
                     .SetEase(Ease.Linear));
 
-                float XYSplit = Mathf.Lerp(0.09f, .12f, ((float)ball.power/ball.MaxPower));
-                float YZSplit = Mathf.Lerp(0.2f, .5f, ((float)ball.power/ball.MaxPower));
+                float camShakeStrength = Mathf.Lerp(0.09f, .12f, ((float)ball.power/ball.MaxPower));
+                float camShakeDuration = Mathf.Lerp(0.2f, .5f, ((float)ball.power/ball.MaxPower));
 
-                CameraShake.Shake(XYSplit, YZSplit, (Vector2) transform.up);
+                CameraShake.Shake(camShakeStrength, camShakeDuration, transform.up);
 
                 AudioManager.Instance.PlayCrash();
                 HapticFeedback.Failure();
@@ -459,20 +459,20 @@ public class Player : Actor, ISkinChangeListener
             return;
         }
 
-        Color color1;
-        Color color2;
+        Color actorColor;
+        Color altColor;
 
         if (actorType == ActorType.Player)
         {
-            color1 = ColorHelper.PlayerColor;
-            color2 = ColorHelper.AlternatePlayerColor;
+            actorColor = ColorHelper.PlayerColor;
+            altColor = ColorHelper.AlternatePlayerColor;
         }
         else
         {
-            color1 = ColorHelper.EnemyColor;
-            color2 = ColorHelper.AlternateEnemyColor;
+            actorColor = ColorHelper.EnemyColor;
+            altColor = ColorHelper.AlternateEnemyColor;
         }
-        Color color3 = Color.Lerp(color1, ColorHelper.ForegroundColor, 0.80f);
+        Color lightedColor = Color.Lerp(actorColor, ColorHelper.ForegroundColor, 0.80f);
 
 
         Gradient gradient = new Gradient()
@@ -480,9 +480,9 @@ public class Player : Actor, ISkinChangeListener
             mode = GradientMode.Fixed,
             colorKeys = new GradientColorKey[]
             {
-                new GradientColorKey(color1, 0.33f),
-                new GradientColorKey(color3, 0.66f),
-                new GradientColorKey(color2, 1f)
+                new GradientColorKey(actorColor, 0.33f),
+                new GradientColorKey(lightedColor, 0.66f),
+                new GradientColorKey(altColor, 1f)
             }
         };
 
@@ -490,11 +490,11 @@ public class Player : Actor, ISkinChangeListener
             new ParticleSystem.MinMaxGradient(gradient)
         { mode = ParticleSystemGradientMode.RandomColor };
 
-        ParticleSystem.MainModule shieldp = shieldParticles.main;
-        shieldp.startColor = minMaxGradient;
+        ParticleSystem.MainModule shieldMain = shieldParticles.main;
+        shieldMain.startColor = minMaxGradient;
 
-        ParticleSystem.MainModule shieldbp = shieldBurstParticles.main;
-        shieldbp.startColor = minMaxGradient;
+        ParticleSystem.MainModule shieldBurstMain = shieldBurstParticles.main;
+        shieldBurstMain.startColor = minMaxGradient;
     }
 
     public void UpdateSpecialShotState(SpecialShotType specialShotType)

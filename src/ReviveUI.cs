@@ -60,8 +60,8 @@ public class ReviveUI : MonoBehaviour
         CanvasHelper.DoPop(expandedElementCanvasGroups, true, 0.5f, 0.1f, 0.0f);
 
         timerRectTransform.anchoredPosition = new Vector2(-260, timerRectTransform.anchoredPosition.y);
-        RectTransform reviveRectTransform = buyButton.rectTransform;
-        reviveRectTransform.anchoredPosition = new Vector2(260, reviveRectTransform.anchoredPosition.y);
+        RectTransform buyRectTransform = buyButton.rectTransform;
+        buyRectTransform.anchoredPosition = new Vector2(260, buyRectTransform.anchoredPosition.y);
 
         UpdateExtraLifeButtonContent();
 

@@ -209,9 +209,9 @@ public static class SceneBuilder
         actor.tag = tag;
         actor.actorRigidBody = AddBody(actor.gameObject, RigidbodyType2D.Dynamic);
         actor.actorRigidBody.constraints = RigidbodyConstraints2D.FreezePositionY | RigidbodyConstraints2D.FreezeRotation;
-        CircleCollider2D body = actor.gameObject.AddComponent<CircleCollider2D>();
-        body.radius = 0.5f;
-        actor.actorCollider = body;
+        CircleCollider2D bodyCollider = actor.gameObject.AddComponent<CircleCollider2D>();
+        bodyCollider.radius = 0.5f;
+        actor.actorCollider = bodyCollider;
         actor.rightHand = BuildHand(actor, HandSide.Right, handTag);
         actor.leftHand = BuildHand(actor, HandSide.Left, handTag);
         return actor;

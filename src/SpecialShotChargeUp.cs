@@ -53,8 +53,8 @@ public class SpecialShotChargeUp : MonoBehaviour
 
         var minMaxGradient = new ParticleSystem.MinMaxGradient(gradient) { mode = ParticleSystemGradientMode.RandomColor };
 
-        var curParticlesMain = collectParticles.main;
-        curParticlesMain.startColor = minMaxGradient;
+        var collectParticlesMain = collectParticles.main;
+        collectParticlesMain.startColor = minMaxGradient;
         var idleParticlesMain = idleParticles.main;
         idleParticlesMain.startColor = minMaxGradient;
     }

@@ -24,8 +24,8 @@ public class ThrowInputController : MonoBehaviour
 
         if(isCharging)
         {
-            float magicFix = Mathf.Max(charge, 0.2f);
-            charge += Time.deltaTime * chargeDirectionSign * magicFix * chargeIncrement;
+            float chargeSpeedFactor = Mathf.Max(charge, 0.2f);
+            charge += Time.deltaTime * chargeDirectionSign * chargeSpeedFactor * chargeIncrement;
 
             if (charge > 1f)
             {
@@ -109,8 +109,8 @@ public class ThrowInputController : MonoBehaviour
 
     public void StartCharging()
     {
-        float incrementSeed = gameManager.LevelNo == 1 ? 3.5f : Random.Range(3.5f, 7f);
-        StartCharging(incrementSeed);
+        float increment = gameManager.LevelNo == 1 ? 3.5f : Random.Range(3.5f, 7f);
+        StartCharging(increment);
     }
 
     private void StartCharging(float increment)

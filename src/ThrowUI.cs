@@ -77,10 +77,10 @@ public class ThrowUI : MonoBehaviour, ISkinChangeListener
         }
         else //Just a normal throw
         {
-            float delay = Mathf.Max(0.1f, .5f * charge);
-            float fadeOut = Mathf.Max(0.1f, .2f * charge);
+            float fadeDuration = Mathf.Max(0.1f, .5f * charge);
+            float fadeDelay = Mathf.Max(0.1f, .2f * charge);
 
-            canvasGroup.DOFade(0, delay).SetDelay(fadeOut * 2);
+            canvasGroup.DOFade(0, fadeDuration).SetDelay(fadeDelay * 2);
             HapticFeedback.ImpactLight();
         }
 
