@@ -128,7 +128,7 @@ public class LaunchAndTurnTests
         int maxServes = AchievementManager.MaxServeCount;
         game.Run("tap 540 900");
         Player player = GameSession.Player;
-        Assert.Equal(120, player.currentPower);
+        Assert.Equal(player.ball.MaxPower, player.currentPower);
         Assert.True(player.ball.isSureKill);
         Assert.Equal(maxServes + 1, AchievementManager.MaxServeCount);
         Assert.True(game.WaitUntil(() => GameSession.GameManager.round == 2, 6));
@@ -185,16 +185,16 @@ public class LaunchAndTurnTests
             Assert.Contains("_MotionAmount = 0.11", Wheel("UpArrow"));
             Rigidbody body = GameSession.Find<Rigidbody>();
             Renderer motion = GameSession.Find<Renderer>();
-            int motionAmount = Shader.PropertyToID("_MotionAmount");
+            int motionAmountId = Shader.PropertyToID("_MotionAmount");
             Assert.InRange(body.angularVelocity.x, -12.5f, -9.5f);
-            Assert.Equal(-body.angularVelocity.x / 100, motion.material.GetFloat(motionAmount), 4);
+            Assert.Equal(-body.angularVelocity.x / 100, motion.material.GetFloat(motionAmountId), 4);
             Assert.NotEqual(0f, body.transform.rotation.x);
             Engine.Execute("wait 0.5");
-            Assert.Equal(-body.angularVelocity.x / 100, motion.material.GetFloat(motionAmount), 4);
+            Assert.Equal(-body.angularVelocity.x / 100, motion.material.GetFloat(motionAmountId), 4);
             for (int frame = 0; frame < 150; frame++) {
                 Engine.Execute("key DownArrow");
             }
-            Assert.Equal(-0.25f, motion.material.GetFloat(motionAmount));
+            Assert.Equal(-0.25f, motion.material.GetFloat(motionAmountId));
             Assert.Contains("_MotionAmount = -0.11", Wheel("DownArrow"));
         } finally {
             Engine.Reset();

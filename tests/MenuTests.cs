@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 18 pause, 19 store and start-screen buttons, 21 admin menu, 22 sound and haptics, 23 ads, analytics, cohorts.
+// Pause, store and start-screen buttons, admin menu, sound and haptics, ads, analytics, cohorts.
 public class MenuTests
 {
     static T Find<T>() where T : Component => GameSession.Find<T>();

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Jobs 10 (progression), 11 (coins), 13 (losing and reviving), 20 (game over screen).
+// Progression, coins, losing and reviving, the game over screen.
 public class ProgressionTests
 {
     static GameManager Game => GameSession.GameManager;

@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Jobs 6-9: the enemy's play, catch and counter, hits and goal walls, played as the start builds the game.
+// The enemy's play, catch and counter, hits and goal walls, played as the start builds the game.
 public class RallyTests
 {
     static Ball Ball => GameSession.Player.ball;
@@ -52,7 +52,7 @@ public class RallyTests
         game.TapTable();
         Assert.True(game.WaitUntil(() => GameSession.EnemyBallInFlight));
         Assert.Equal(Enemy.currentPower, Ball.power);
-        Assert.Equal(30f * Ball.power / 120, Ball.GetComponent<Rigidbody2D>().velocity.magnitude, 2);
+        Assert.Equal(30f * Ball.power / Ball.MaxPower, Ball.GetComponent<Rigidbody2D>().velocity.magnitude, 2);
         Assert.True(game.CatchAndCounter(1.5f));
         Assert.True(game.WaitUntil(() => EnemyState.Thinking.Equals(Field(Enemy, "state"))));
         Assert.True(game.WaitUntil(() => EnemyState.Dodging.Equals(Field(Enemy, "state"))));

@@ -29,7 +29,7 @@ public class UpgradeTests
         Assert.True(game.WaitUntil(() => GameSession.EnemyBallInFlight)); // the serve drops a charge-up on the side away from the player
         Assert.False(gameManager.HasFullSpecialShotCharge);
         SpecialShotChargeUp chargeUp = GameSession.Find<SpecialShotChargeUp>();
-        game.Run("down 540 300", $"move {540 + (chargeUp.transform.position.x - player.transform.position.x) * 180} 300");
+        game.Run("down 540 300", $"move {540 + (chargeUp.transform.position.x - player.transform.position.x) * GameSession.PixelsPerUnit} 300");
         Assert.True(game.WaitUntil(() => gameManager.HasFullSpecialShotCharge, 3));
         game.Run("up");
         Assert.Contains("specialShotChargeText: 特殊一击准备!", game.Output);

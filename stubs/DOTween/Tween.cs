@@ -73,11 +73,11 @@ namespace DG.Tweening
 
         void Goto(float time, bool end)
         {
-            int k = duration > 0 ? (int)(time / duration) : 0;
-            float x = duration > 0 ? time / duration - k : 1;
-            if (end) { if (loops > 0) k = loops - 1; x = 1; }
-            if (loopType == LoopType.Yoyo && k % 2 == 1) x = 1 - x;
-            Render(k, x);
+            int loop = duration > 0 ? (int)(time / duration) : 0;
+            float x = duration > 0 ? time / duration - loop : 1;
+            if (end) { if (loops > 0) loop = loops - 1; x = 1; }
+            if (loopType == LoopType.Yoyo && loop % 2 == 1) x = 1 - x;
+            Render(loop, x);
         }
     }
 

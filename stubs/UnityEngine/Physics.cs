@@ -17,13 +17,13 @@ namespace UnityEngine
 
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
-            Vector3 w = transform.rotation * torque;
+            Vector3 worldTorque = transform.rotation * torque;
             switch (mode)
             {
-                case ForceMode.Force: spinUp += w / mass; break;
-                case ForceMode.Acceleration: spinUp += w; break;
-                case ForceMode.Impulse: angularVelocity += w / mass; break;
-                case ForceMode.VelocityChange: angularVelocity += w; break;
+                case ForceMode.Force: spinUp += worldTorque / mass; break;
+                case ForceMode.Acceleration: spinUp += worldTorque; break;
+                case ForceMode.Impulse: angularVelocity += worldTorque / mass; break;
+                case ForceMode.VelocityChange: angularVelocity += worldTorque; break;
             }
         }
 

@@ -169,7 +169,7 @@ namespace UnityEngine
 
         static bool Moves(Rigidbody2D rb) => rb != null && rb.bodyType != RigidbodyType2D.Static;
         static bool Dynamic(Rigidbody2D rb) => rb != null && rb.bodyType == RigidbodyType2D.Dynamic;
-        static float Weight(Rigidbody2D rb) => Dynamic(rb) ? 1f / (rb.mass > 0 ? rb.mass : 1f) : 0f;
+        static float InverseMass(Rigidbody2D rb) => Dynamic(rb) ? 1f / (rb.mass > 0 ? rb.mass : 1f) : 0f;
         static Vector2 Velocity(Rigidbody2D rb) => rb != null ? rb.velocity : Vector2.zero;
 
         static Vector2 Free(Rigidbody2D rb, Vector2 v)
@@ -203,7 +203,7 @@ namespace UnityEngine
             var bodies = new List<Rigidbody2D>();
             foreach (var rb in Engine.Active<Rigidbody2D>())
             {
-                if (Dynamic(rb) && rb.simulated) rb.velocity += rb.force * dt * Weight(rb);
+                if (Dynamic(rb) && rb.simulated) rb.velocity += rb.force * dt * InverseMass(rb);
                 rb.force = Vector2.zero;
                 if (!rb.simulated || !Moves(rb)) continue;
                 rb.velocity = Free(rb, rb.velocity);
@@ -287,7 +287,7 @@ namespace UnityEngine
         // bounces their velocities; false when nothing could move.
         static bool Resolve(Rigidbody2D ra, Rigidbody2D rb, Vector2 n, float depth, float bounce)
         {
-            float wa = Weight(ra), wb = Weight(rb);
+            float wa = InverseMass(ra), wb = InverseMass(rb);
             Vector2 pa = Free(ra, n), pb = Free(rb, n);
             float k = wa * Vector2.Dot(pa, pa) + wb * Vector2.Dot(pb, pb);
             if (k <= 1e-9f) return false;
