@@ -16,22 +16,12 @@ public class AdManager : MonoBehaviour
 
     public void CheckForInterstitialAfterEnemyDefeat()
     {
-        if (ABTestOptions.InputBeforeAd) return;
-        if (Time.time - lastInterstitialTime > timeBetweenAds)
-        {
-            ShowFS();
-            lastInterstitialTime = Time.time;
-        }
+        CheckForInterstitial();
     }
     
     public void CheckForInterstialAfterGameOver()
     {
-        if (ABTestOptions.InputBeforeAd) return;
-        if (Time.time - lastInterstitialTime > timeBetweenAds)
-        {
-            ShowFS();
-            lastInterstitialTime = Time.time;
-        }
+        CheckForInterstitial();
     }
 
     public void CheckForInterstialAfterInput(Action onComplete)
@@ -55,6 +45,12 @@ public class AdManager : MonoBehaviour
     }
 
     public void CheckForInterstitialAfterLevelComplete()
+    {
+        CheckForInterstitial();
+    }
+
+    // Without the input-first cohort, an interstitial once the time between ads has passed.
+    void CheckForInterstitial()
     {
         if (ABTestOptions.InputBeforeAd) return;
         if (Time.time - lastInterstitialTime > timeBetweenAds)
